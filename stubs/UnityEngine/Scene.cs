@@ -190,7 +190,7 @@ namespace UnityEngine {
         public static void PlayFrame(float seconds) {
             Time.deltaTime = seconds;
             Time.time += seconds;
-            var ordered = Object.scene.SelectMany(g => g.components).OrderBy(Order).ToList();
+            var ordered = Object.FindObjectsOfType<Component>().OrderBy(Order).ToList();
             foreach(var c in ordered.Where(started.Add)) Send(c, "Start");
             foreach(var c in ordered) Send(c, "LateUpdate");
         }
