@@ -16,7 +16,7 @@ namespace RosuneMotion {
         private static Type playerType;  // GameNetcodeStuff.PlayerControllerB
         private static Type deadBodyType;  // DeadBodyInfo
         private static FieldInfo deadField; // PlayerControllerB.isPlayerDead
-        const System.Reflection.BindingFlags F = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+        const BindingFlags InstanceFlags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
         public static Type PlayerType { get {
             Resolve(); return playerType;
         } }
@@ -29,7 +29,7 @@ namespace RosuneMotion {
                 if(deadBodyType == null) deadBodyType = a.GetType("DeadBodyInfo");
             }
             if(playerType != null)
-                deadField = playerType.GetField("isPlayerDead", F);
+                deadField = playerType.GetField("isPlayerDead", InstanceFlags);
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace RosuneMotion {
         /// </summary>
         public static FieldInfo GetFieldDeep(Type t, string name) {
             for(Type c = t; c != null; c = c.BaseType) {
-                var f = c.GetField(name, F);
+                var f = c.GetField(name, InstanceFlags);
                 if(f != null) return f;
             }
             return null;
@@ -51,7 +51,7 @@ namespace RosuneMotion {
             var list = new List<FieldInfo>();
             for(Type t = type; t != null; t = t.BaseType) {
                 // DeclaredOnly on each level keeps inherited fields from being collected twice.
-                foreach(var f in t.GetFields(F | BindingFlags.DeclaredOnly)) if(f.FieldType == typeof(GameObject)) list.Add(f);
+                foreach(var f in t.GetFields(InstanceFlags | BindingFlags.DeclaredOnly)) if(f.FieldType == typeof(GameObject)) list.Add(f);
             }
             cached = list.ToArray();
             gameObjectFields[type] = cached;
@@ -82,10 +82,10 @@ namespace RosuneMotion {
             float best = 5f;
             Component nearest = null;
             foreach(var pcb in UnityEngine.Object.FindObjectsOfType(playerType)) {
-                float d = Vector3.Distance(((Component)(object)pcb).transform.position, model.transform.position);
+                float d = Vector3.Distance(((Component)pcb).transform.position, model.transform.position);
                 if(d < best) {
                     best = d;
-                    nearest = (Component)(object)pcb;
+                    nearest = (Component)pcb;
                 }
             }
             return nearest;
@@ -105,8 +105,7 @@ namespace RosuneMotion {
                 foreach(var field in GetGameObjectFields(repl.GetType())) {
                     // Only fields that point at this exact model matter. Fields holding other
                     // objects are skipped.
-                    if(!(field.GetValue(repl) as GameObject == model)
-                    ) continue;
+                    if(field.GetValue(repl) as GameObject != model) continue;
                     // Any field whose name contains "dead" (case-insensitive) and points at this
                     // model marks it as a corpse.
                     if(field.Name.ToLower().Contains("dead")) return true;
@@ -123,7 +122,7 @@ namespace RosuneMotion {
             if(deadBodyType != null) {
                 // As a last check, any dead-body object within 1 unit of the model counts as dead.
                 foreach(var d in UnityEngine.Object.FindObjectsOfType(deadBodyType))
-                    if(Vector3.Distance(((Component)(object)d).transform.position, model.transform.position) < 1f)
+                    if(Vector3.Distance(((Component)d).transform.position, model.transform.position) < 1f)
                         return true;
             }
             return false;
