@@ -100,7 +100,7 @@ namespace RosuneMotion {
                 Transform t = n.t;
                 // Rest orientation under the parent's current pose; it is the target the spring
                 // pulls back toward.
-                Quaternion parentRot = t.parent.rotation * n.restLocalRot;
+                Quaternion restRot = t.parent.rotation * n.restLocalRot;
 
                 // ワールド空間で積分するためスケール込みの長さを使う
                 // 子先端までの距離
@@ -112,14 +112,14 @@ namespace RosuneMotion {
 
                 // 移動・回転に追従できずチェーンが伸びきったら姿勢に戻す
                 if((n.currentTail - t.position).sqrMagnitude > 4f) {
-                    Vector3 reset = t.position + parentRot * n.boneAxis * len;
+                    Vector3 reset = t.position + restRot * n.boneAxis * len;
                     n.currentTail = n.prevTail = reset;
                 }
 
                 // Verlet積分：慣性(dragで減衰) + rest方向への復元 + 重力
                 Vector3 next = n.currentTail
                     + (n.currentTail - n.prevTail) * (1f - n.cfg.drag)
-                    + parentRot * n.boneAxis * (len * n.cfg.stiffness * dt)
+                    + restRot * n.boneAxis * (len * n.cfg.stiffness * dt)
                     + Vector3.down * (len * n.cfg.gravity * dt);
 
                 // 長さ拘束前の方向
@@ -136,7 +136,7 @@ namespace RosuneMotion {
                 n.currentTail = next;
 
                 // rest回転からボーン軸を先端方向へ向ける
-                t.rotation = Quaternion.FromToRotation(parentRot * n.boneAxis, next - t.position) * parentRot;
+                t.rotation = Quaternion.FromToRotation(restRot * n.boneAxis, next - t.position) * restRot;
 
 
             }
